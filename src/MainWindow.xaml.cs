@@ -315,7 +315,7 @@ namespace SignView
                         ConfirmationWindow confirmWindow = new ConfirmationWindow(filePath);
 
                         // A closed dialog or an explicit Cancel leaves the document unchanged.
-                        if (confirmWindow.ShowDialog() == true && confirmWindow.ActionChosen != ConfirmationAction.Cancel)
+                        if (confirmWindow.ShowDialog() == true && confirmWindow.ActionChosen != ConfirmationAction.None)
                         {
                             // OpenNewDocument 또는 AddPage가 선택된 경우에만 진행.
                             switch (confirmWindow.ActionChosen)
@@ -660,7 +660,7 @@ namespace SignView
                 bool? ok = w.ShowDialog();
                 if (ok == true)
                 {
-                    if (w.Result != null && w.Result.Data != null)
+                    if (w.Result.Data != null)
                     {
                         SelectedSignatureResult res = w.Result;
                         _currentSignature = res.Data;

@@ -266,7 +266,7 @@ namespace SignView
         // 취소 버튼 클릭 시
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // This closes the window with Result left null.
+            // This closes the window with Result left at its default.
             this.DialogResult = false; // Cancel 버튼 반환
         }
     }
