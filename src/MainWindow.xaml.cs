@@ -370,6 +370,9 @@ namespace SignView
             try
             {
                 LoadContent(filePath); // PDF 또는 이미지 변환 처리
+                // 취소나 로드 실패는 LoadContent가 처리하며, 그때는 로드된 문서가 없다.
+                if (!_isDocumentLoaded)
+                    return;
 
                 // PDF/이미지 베이스 문서 선택 시 원본 경로 업데이트
                 _originalFilePath = filePath;
@@ -405,9 +408,6 @@ namespace SignView
             // Undo/Redo 상태 관리: Merge 전 저장 및 초기화
             try
             {
-                SaveCurrentPdfStateForUndo();
-                _redoStack.Clear();
-
                 // Renderer.Page is zero-based. Inserting "front" puts the new pages at the current
                 // index, before the page being viewed; otherwise they go after it.
                 int insertIndex = _pdfViewerControl.Renderer.Page;
@@ -417,6 +417,10 @@ namespace SignView
                 };
                 if (positionWindow.ShowDialog() != true)
                     return;
+
+                // 위치를 고른 뒤에 저장하므로, 취소하면 Undo/Redo 기록이 바뀌지 않는다.
+                SaveCurrentPdfStateForUndo();
+                _redoStack.Clear();
 
                 // 뒤에 삽입하는 경우 현재 페이지 다음 위치로
                 if (!positionWindow.InsertFront)
@@ -808,8 +812,7 @@ namespace SignView
                     _currentSignatureY = canvasPoint.Y - pageOffset;
                     _currentSignatureX = canvasPoint.X;
 
-                    SaveCurrentPdfStateForUndo();
-                    _redoStack.Clear();
+                    // Undo 상태는 ApplySignatureToAllPages 안에서 저장한다.
                     ApplySignatureToAllPages();
                     ResetSigningMode(); // 서명 적용 후 모드 종료
                     UpdateUndoRedoButtons();
@@ -1241,9 +1244,9 @@ namespace SignView
                 // 기존 캔버스 서명 모두 제거 (PDF에 이미 병합됨)
                 MainCanvas.Children.Clear();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // 로드 실패 무시
+                MessageBox.Show($"문서를 불러오는 중 오류 발생: {ex.Message}", "오류", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -1600,8 +1603,9 @@ namespace SignView
                     }
                 }), System.Windows.Threading.DispatcherPriority.Input);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("서명을 PDF에 적용하는 중 오류 발생: " + ex.Message, "오류", MessageBoxButton.OK, MessageBoxImage.Error);
                 ResetSigningMode();
             }
         }
@@ -1900,6 +1904,12 @@ namespace SignView
                 _redoStack.Push(backup);
 
                 LoadPdfFromTemp(prev);
+                // 불러오기에 실패하면 작업 파일이 그대로이므로 스택도 되돌린다.
+                if (_currentFilePath != prev)
+                {
+                    _redoStack.Pop();
+                    _undoStack.Push(prev);
+                }
                 UpdateUndoRedoButtons();
             }
             catch (Exception)
@@ -1920,6 +1930,12 @@ namespace SignView
                 _undoStack.Push(backup);
 
                 LoadPdfFromTemp(next);
+                // 불러오기에 실패하면 작업 파일이 그대로이므로 스택도 되돌린다.
+                if (_currentFilePath != next)
+                {
+                    _undoStack.Pop();
+                    _redoStack.Push(next);
+                }
                 UpdateUndoRedoButtons();
             }
             catch (Exception)
@@ -2163,7 +2179,7 @@ namespace SignView
         private void BtnPageDown_Click(object sender, RoutedEventArgs e)
         {
             int currentPage = _pdfViewerControl.Renderer.Page; // 현재 페이지
-            int pageCount = _pdfViewerControl.Document.PageCount;
+            int pageCount = _pdfViewerControl.Document?.PageCount ?? 0;
 
             // The last page cannot move down.
             if (currentPage >= pageCount - 1) return; // 마지막 페이지면 이동 불가
